@@ -1,0 +1,36 @@
+using Urho;
+using GDF;
+
+namespace GDF_BeatYourBuddy
+{
+    /// <summary>
+    /// Bare bridge map. The finish is only 3 units from the spawn.
+    /// </summary>
+    public class MapPreset_bridge : MapPreset
+    {
+        public MapPreset_bridge(Room room, instance_host host) : base(room, host) { }
+
+        public override void MapCreate()
+        {
+            instance_background background = (instance_background)Room.InstanceCreate(0, 8, 1, typeof(instance_background));
+            background.SetSize(new Vector3(57, 32, 1));
+
+            var f3 = (instance_gameObject)Room.InstanceCreate(-20, 0, 0, typeof(instance_wall));
+            f3.SetSize(new Vector3(11, 1, 1));
+            var f4 = (instance_gameObject)Room.InstanceCreate(20, 0, 0, typeof(instance_wall));
+            f4.SetSize(new Vector3(11, 1, 1));
+
+            instance_spawn spawn = (instance_spawn)Room.InstanceCreate(-22, 5, 0, typeof(instance_spawn));
+
+            // Keep the spawn and finish positions in step with the walls above.
+            instance_finish finish = (instance_finish)Room.InstanceCreate(-19, 5, 0, typeof(instance_finish));
+        }
+
+
+
+        public override void MapGameStart() { }
+        public override void MapGameStop() { }
+
+        public override void MapStep() { }
+    }
+}
