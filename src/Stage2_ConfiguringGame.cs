@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Urho;
 using Urho.Gui;
-using Urho.Actions;
 using GDF;
 using GDF.Enums;
 

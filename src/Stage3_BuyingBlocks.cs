@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Urho;
 using Urho.Gui;
-using Urho.Actions;
 using GDF;
 using GDF.Enums;
 

@@ -446,7 +446,7 @@ namespace GDF_BeatYourBuddy
         /// Stage values are stored as bytes, and stages are compared by order, so everything before
         /// Build counts as having no builder blocks.
         /// </summary>
-        byte gameStage = (int)Stage.Lobby;
+        byte gameStage = (int)room_lobby.GameStages._1_WaitingForPlayers;
         private int buildBlockTime = 600; //How long does a player have to build a block if another player built one
         public byte GameStage { get { return gameStage; } set { gameStage = value; if (IsMaster) { SendUpdate(); } } }
 
@@ -489,9 +489,9 @@ namespace GDF_BeatYourBuddy
                 GameStage = bufferHost.GameStage;
                 MapPreset = bufferHost.MapPreset;
             }
-            // The continual fields arrive under the combined message type, not under Update or
-            // Creation, so they are copied only in this branch.
-            if (messageType == Enums.NetworkMessageType.Creation_or_Continually_or_SlaveToMaster_or_Destruction) {
+            // The continual fields arrive as Continually, not under Update or Creation, so they
+            // are copied only in this branch.
+            if (messageType == Enums.NetworkMessageType.Continually) {
                 TimeLeft = bufferHost.TimeLeft;
                 BuildBlockTimeLeft = bufferHost.BuildBlockTimeLeft;
                 CurrentRound = bufferHost.CurrentRound;
@@ -520,11 +520,11 @@ namespace GDF_BeatYourBuddy
         protected override void Step_Master() {
             updateMapAndTeamPlayers();
 
-            if (GameStage < (int)Stage.Build) {
+            if (GameStage < (int)room_lobby.GameStages._4_BuildingBlocks) {
                 BuildersBlocksLeft = 0;
             }
 
-            if (GameStage == (int)Stage.Build) {
+            if (GameStage == (int)room_lobby.GameStages._4_BuildingBlocks) {
                 int builderCount = 0;
                 BuildersBlocksLeft = 0;
                 foreach (instance_player player in GDF.Game.CurrentRoom.GetInstancesByType(typeof(instance_player), true)) {

@@ -61,7 +61,7 @@ namespace GDF_BeatYourBuddy
         public override void NetworkValuesReceived(NetworkMessageType messageType, Instance buffer)
         {
             instance_block bufferBlock = (instance_block)buffer;
-            if (messageType == NetworkMessageType.Update || messageType == NetworkMessageType.Create)
+            if (messageType == NetworkMessageType.Update || messageType == NetworkMessageType.Creation)
             {
                 Position = bufferBlock.Position;
                 Rotation = bufferBlock.Rotation;

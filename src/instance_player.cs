@@ -79,12 +79,12 @@ namespace GDF_BeatYourBuddy
 
             // Position and Speed come in on both streaming and creation messages so a new copy
             // starts at the right place.
-            if (messageType == NetworkMessageType.Continually || messageType == NetworkMessageType.Create)
+            if (messageType == NetworkMessageType.Continually || messageType == NetworkMessageType.Creation)
             {
                 Position = bufferPlayer.Position;
                 Speed = bufferPlayer.Speed;
             }
-            if (messageType == NetworkMessageType.Create)
+            if (messageType == NetworkMessageType.Creation)
             {
                 Name = bufferPlayer.Name;
             }
@@ -98,7 +98,7 @@ namespace GDF_BeatYourBuddy
 
             // The colour is only applied to the model while active; an inactive player has no
             // model to colour.
-            if (messageType == NetworkMessageType.Update || messageType == NetworkMessageType.Create)
+            if (messageType == NetworkMessageType.Update || messageType == NetworkMessageType.Creation)
             {
                 PlayerColor = bufferPlayer.PlayerColor;
                 if (isActive)

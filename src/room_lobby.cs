@@ -1,6 +1,5 @@
 using Urho;
 using Urho.Gui;
-using Urho.Actions;
 using GDF;
 
 namespace GDF_BeatYourBuddy {

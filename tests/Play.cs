@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using GDF;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GDF_BeatYourBuddy.Tests
+{
+	/// <summary>Starts the game as Program does, in a fresh working folder, and feeds it input lines.</summary>
+	static class Play
+	{
+		public static string NewFolder()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "bybtest-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			Directory.SetCurrentDirectory(folder);
+			return folder;
+		}
+
+		/// <summary>Runs Program.Main, paced, on these input lines; returns what it printed.</summary>
+		public static string RunProgram(string input)
+		{
+			StringWriter output = new StringWriter();
+			Console.SetIn(new StringReader(input));
+			Console.SetOut(output);
+			Task main = Task.Run(() => typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] }));
+			Assert.True(main.Wait(20000), "the game did not end");
+			return output.ToString();
+		}
+
+		/// <summary>What Program sets before Game.Run, then the main menu, driven frame by frame.</summary>
+		public static void OpenMainMenu()
+		{
+			Game.Settings.MaxFPS = 60;
+			Game.Settings.Multiplay.MessageInterval = 5;
+			Game.Settings.Multiplay.StringLength = 32;
+			Game.Open(1680, 1024, typeof(room_main), "startroom");
+		}
+
+		/// <summary>Queues the lines, then runs the frames.</summary>
+		public static void Frames(int count, params string[] lines)
+		{
+			foreach (string line in lines) Game.Input.Lines.Enqueue(line);
+			for (int i = 0; i < count; i++) Game.Frame();
+		}
+
+		public static T Room<T>() where T : Room => Assert.IsType<T>(Game.CurrentRoom);
+	}
+}
