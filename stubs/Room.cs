@@ -20,7 +20,7 @@ namespace GDF
 		public float UIHeight => 32f * Game.Height / Game.Width;
 		internal bool Deleted;
 		internal readonly List<Instance> Instances = new List<Instance>();
-		internal readonly Dictionary<string, Element2d> Elements = new Dictionary<string, Element2d>();
+		internal readonly OrderedDictionary<string, Element2d> Elements = new OrderedDictionary<string, Element2d>();
 		internal byte NetworkId;
 		uint lastId;
 

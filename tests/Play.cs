@@ -48,5 +48,34 @@ namespace GDF_BeatYourBuddy.Tests
 		}
 
 		public static T Room<T>() where T : Room => Assert.IsType<T>(Game.CurrentRoom);
+
+		/// <summary>Runs one frame with a show line; returns what it printed.</summary>
+		public static string Show()
+		{
+			StringWriter output = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(output);
+			try { Frames(1, "show"); }
+			finally { Console.SetOut(console); }
+			return output.ToString();
+		}
+
+		/// <summary>Clicks host in a fresh main menu and runs the lobby past frame 60, where the player is made.</summary>
+		public static room_lobby Host()
+		{
+			NewFolder();
+			OpenMainMenu();
+			Frames(62, "click host");
+			return Room<room_lobby>();
+		}
+
+		/// <summary>Runs frames until the lobby is in that stage.</summary>
+		public static void UntilStage(room_lobby room, room_lobby.GameStages stage)
+		{
+			for (int i = 0; i < 200 && room.CurrentGameStage != stage; i++) Frames(1);
+			Assert.Equal(stage, room.CurrentGameStage);
+		}
+
+		public static void CloseNetwork() => (Game.CurrentRoom as RoomTCP)?.CloseNetworking();
 	}
 }
