@@ -76,6 +76,14 @@ namespace GDF_BeatYourBuddy.Tests
 			Assert.Equal(stage, room.CurrentGameStage);
 		}
 
+		/// <summary>Clicks the button that goes on, and runs frames until the next stage has started.</summary>
+		public static void NextStage(room_lobby room, string button)
+		{
+			room_lobby.GameStages next = room.CurrentGameStage + 1;
+			Frames(1, "click " + button);
+			UntilStage(room, next);
+		}
+
 		public static void CloseNetwork() => (Game.CurrentRoom as RoomTCP)?.CloseNetworking();
 	}
 }
