@@ -261,7 +261,7 @@ namespace GDF_BeatYourBuddy
                 }
 
                 //fix collision while pushed into block
-                while (player.DetectCollision(this)) player.Y -= 0.01f;
+                while (player.DetectCollision(this)) player.X -= 0.01f;
             }
 
             return true;

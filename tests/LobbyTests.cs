@@ -103,6 +103,13 @@ namespace GDF_BeatYourBuddy.Tests
 			placePlayer(room, 0, 5.98f).Speed = new Vector3(0, -0.05f, 0);
 			Play.Frames(1);
 			Assert.Equal(0.5f, player.Speed.X, 1);
+
+			// from its left side the same pad stops the ball and puts it back beside the pad
+			placePlayer(room, -1.1f, 5).Speed = new Vector3(0.15f, 0, 0);
+			Play.Frames(1);
+			Assert.Equal(0, player.Speed.X);
+			Assert.Equal(5, player.Y);
+			Assert.InRange(player.X, -1.01f, -0.99f);
 		}
 
 		[Fact]
