@@ -31,7 +31,7 @@ namespace GDF
 		public void Save() => File.WriteAllLines(path, values.Select(v => v.Key + "=" + v.Value));
 
 		public string GetString(string key) => values.TryGetValue(key, out string value) ? value : "";
-		public void SetString(string key, string value) => values[key] = value.Replace("\n", " ");
+		public void SetString(string key, string value) => values[key] = value;
 		public bool GetBool(string key) => GetString(key) == "true";
 		public void SetBool(string key, bool value) => values[key] = value ? "true" : "false";
 	}

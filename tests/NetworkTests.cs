@@ -44,8 +44,8 @@ namespace GDF_BeatYourBuddy.Tests
 			host.Send("click button_nextStage");
 			Joined.Until(() => room.CurrentGameStage == room_lobby.GameStages._3_BuyingBlocks, "stage 3");
 			Joined.Pace(200);
-			buyAsBob(room, typeof(instance_block_delete));
-			buyAsBob(room, typeof(instance_block));
+			Play.Buy(room, typeof(instance_block_delete), 1);
+			Play.Buy(room, typeof(instance_block), 1);
 			Assert.Equal(2, room.OwnPlayer.BlocksLeft);
 			Play.Frames(1, "click button_ready");
 			host.Send("key Left", "wait 2", "key Left", "wait 2", "key Left", "wait 2", "key Left", "wait 2", "key Left", "wait 2", "key Left", "wait 2", "key Left", "wait 2", "key Left", "wait 20");
@@ -61,7 +61,7 @@ namespace GDF_BeatYourBuddy.Tests
 			host.WaitFor("Text2d info2 \"Bob mag een blok plaatsen (");
 
 			uint hostsBlock = room.GetInstancesByType(typeof(instance_block), false).Single(b => b.Position == new Vector3(-14, 0, 0)).Id;
-			pickAsBob(room, typeof(instance_block_delete));
+			Play.Pick(room, typeof(instance_block_delete));
 			Play.Frames(1, "mouse -14 0");
 			Play.Frames(1, "key MouseLeft");
 			Joined.Until(() => !room.GetInstancesByType(typeof(instance_block), false).Any(b => b.Position == new Vector3(-14, 0, 0)), "the host's block gone");
@@ -70,7 +70,7 @@ namespace GDF_BeatYourBuddy.Tests
 			Joined.Pace(300);
 			host.Send("mouse -14 0", "wait 3", "key MouseLeft", "wait 3", "mouse 10 15");
 			Joined.Until(() => text(room, "info2").StartsWith("Bob mag een blok plaatsen"), "Bob's second turn");
-			pickAsBob(room, typeof(instance_block));
+			Play.Pick(room, typeof(instance_block));
 			Play.Frames(1, "mouse -13 1");
 			Play.Frames(1, "key MouseLeft");
 			Assert.Equal(0, room.OwnPlayer.BlocksLeft);
@@ -131,27 +131,6 @@ namespace GDF_BeatYourBuddy.Tests
 			Joined.Until(() => room.OwnPlayer != null, "joined again");
 			host.Send("key Esc");
 			Joined.Until(() => Game.CurrentRoom is room_main, "back in the main menu");
-		}
-
-		static void buyAsBob(room_lobby room, Type type)
-		{
-			int index = room.OwnPlayer.BoughtBlocks.Keys.ToList().IndexOf(type);
-			for (int i = 0; i < 8; i++) Play.Frames(2, "key Left");
-			Play.Frames(17);
-			for (int i = 0; i < index; i++) Play.Frames(2, "key Right");
-			Play.Frames(2, "key Up");
-			Assert.Equal(1, room.OwnPlayer.BoughtBlocks[type]);
-		}
-
-		static void pickAsBob(room_lobby room, Type type)
-		{
-			for (int i = 0; i < 10; i++) Play.Frames(2, "scroll 1");
-			for (int i = 0; i < 10; i++)
-			{
-				if (room.GetInstancesByType(type, false).Any(b => ((instance_block)b).IsMaster)) return;
-				Play.Frames(2, "scroll -1");
-			}
-			Assert.Fail("no preview of " + type.Name);
 		}
 	}
 }

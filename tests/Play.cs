@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using GDF;
@@ -82,6 +83,30 @@ namespace GDF_BeatYourBuddy.Tests
 			room_lobby.GameStages next = room.CurrentGameStage + 1;
 			Frames(1, "click " + button);
 			UntilStage(room, next);
+		}
+
+		/// <summary>Moves the stage-3 selection to the type, then buys that many.</summary>
+		public static void Buy(room_lobby room, Type type, int count)
+		{
+			int index = room.OwnPlayer.BoughtBlocks.Keys.ToList().IndexOf(type);
+			for (int i = 0; i < 8; i++) Frames(2, "key Left");
+			Frames(17);
+			for (int i = 0; i < index; i++) Frames(2, "key Right");
+			for (int i = 0; i < count; i++) Frames(2, "key Up");
+			Assert.Equal(count, room.OwnPlayer.BoughtBlocks[type]);
+		}
+
+		/// <summary>Scrolls to the first bought type, then on until the preview is of the type; returns the preview.</summary>
+		public static instance_block Pick(room_lobby room, Type type)
+		{
+			for (int i = 0; i < 10; i++) Frames(2, "scroll 1");
+			for (int i = 0; i < 10; i++)
+			{
+				instance_block preview = (instance_block)room.GetInstancesByType(typeof(instance_block)).Last(b => ((instance_block)b).IsMaster);
+				if (preview.GetType() == type) return preview;
+				Frames(2, "scroll -1");
+			}
+			throw new Exception("no preview of " + type.Name);
 		}
 
 		public static void CloseNetwork() => (Game.CurrentRoom as RoomTCP)?.CloseNetworking();

@@ -21,17 +21,6 @@ namespace GDF_BeatYourBuddy.Tests
 			return room;
 		}
 
-		/// <summary>Moves the stage-3 selection to the type, then buys that many.</summary>
-		static void buy(room_lobby room, Type type, int count)
-		{
-			int index = room.OwnPlayer.BoughtBlocks.Keys.ToList().IndexOf(type);
-			Play.Frames(1, "key Left", "wait 1", "key Left", "wait 1", "key Left", "wait 1", "key Left", "wait 1", "key Left", "wait 1", "key Left", "wait 1", "key Left", "wait 1", "key Left", "wait 1");
-			Play.Frames(17);
-			for (int i = 0; i < index; i++) Play.Frames(2, "key Right");
-			for (int i = 0; i < count; i++) Play.Frames(2, "key Up");
-			Assert.Equal(count, room.OwnPlayer.BoughtBlocks[type]);
-		}
-
 		[Fact]
 		public void ConfigureCountsTeamsMapsAndCredits()
 		{
@@ -110,26 +99,13 @@ namespace GDF_BeatYourBuddy.Tests
 			return room.OwnPlayer.BlocksLeft == before - 1;
 		}
 
-		/// <summary>Scrolls to the first bought type, then on until the preview is of the type; returns the preview.</summary>
-		static instance_block pick(room_lobby room, Type type)
-		{
-			for (int i = 0; i < 10; i++) Play.Frames(2, "scroll 1");
-			for (int i = 0; i < 10; i++)
-			{
-				instance_block preview = (instance_block)room.GetInstancesByType(typeof(instance_block)).Last();
-				if (preview.GetType() == type) return preview;
-				Play.Frames(2, "scroll -1");
-			}
-			throw new Exception("no preview of " + type.Name);
-		}
-
 		static room_lobby toStage4()
 		{
 			room_lobby room = toStage3();
-			buy(room, typeof(instance_block), 2);
-			buy(room, typeof(instance_block_anchor), 1);
-			buy(room, typeof(instance_block_magnet), 2);
-			buy(room, typeof(instance_block_delete), 1);
+			Play.Buy(room, typeof(instance_block), 2);
+			Play.Buy(room, typeof(instance_block_anchor), 1);
+			Play.Buy(room, typeof(instance_block_magnet), 2);
+			Play.Buy(room, typeof(instance_block_delete), 1);
 			Play.NextStage(room, "button_ready");
 			return room;
 		}
@@ -142,7 +118,7 @@ namespace GDF_BeatYourBuddy.Tests
 			Assert.Equal("6 blokken over", room.GetText2d("info3").GetText());
 			Assert.StartsWith("Henk mag een blok plaatsen", room.GetText2d("info2").GetText());
 
-			instance_block preview = pick(room, typeof(instance_block));
+			instance_block preview = Play.Pick(room, typeof(instance_block));
 			Play.Frames(1, "mouse -13.6 0.3");
 			Assert.Equal(new Vector3(-14, 0, 0), preview.Position);
 			Assert.False(place(room, -16, 0), "over a wall");
@@ -153,15 +129,15 @@ namespace GDF_BeatYourBuddy.Tests
 			Assert.True(place(room, -13, 1));
 			Assert.Equal("4 blokken over", room.GetText2d("info3").GetText());
 
-			pick(room, typeof(instance_block_anchor));
+			Play.Pick(room, typeof(instance_block_anchor));
 			Assert.True(place(room, 0, 10));
 
-			pick(room, typeof(instance_block_magnet));
+			Play.Pick(room, typeof(instance_block_magnet));
 			Assert.True(place(room, -12, 1));
 			Assert.False(place(room, -11, 1), "a magnet closer than 6 to another");
 			Assert.True(place(room, 1, 10));
 
-			instance_block delete = pick(room, typeof(instance_block_delete));
+			instance_block delete = Play.Pick(room, typeof(instance_block_delete));
 			Play.Frames(2, "key MouseRight");
 			Assert.Equal(90, delete.Rotation);
 			Assert.False(place(room, 5, 5), "a delete block over no block");
@@ -177,7 +153,7 @@ namespace GDF_BeatYourBuddy.Tests
 		public void BuildTurnsPassOnPlacementAndWhenTheTurnTimeRunsOut()
 		{
 			room_lobby room = toStage3();
-			buy(room, typeof(instance_block), 2);
+			Play.Buy(room, typeof(instance_block), 2);
 			Play.NextStage(room, "button_ready");
 			// a second builder on map 1, as a joined player's copy arrives
 			instance_player other = new instance_player(99) { OwnerNetworkId = 1 };
@@ -188,7 +164,7 @@ namespace GDF_BeatYourBuddy.Tests
 			Play.Frames(1);
 			Assert.Same(room.OwnPlayer, hostInstance.GetPlayerOnTurnObject(1));
 
-			pick(room, typeof(instance_block));
+			Play.Pick(room, typeof(instance_block));
 			Assert.True(place(room, -14, 0));
 			Assert.Same(other, hostInstance.GetPlayerOnTurnObject(1));
 			Assert.Equal("Kees mag een blok plaatsen (9s)", room.GetText2d("info2").GetText());
@@ -206,18 +182,18 @@ namespace GDF_BeatYourBuddy.Tests
 		static room_lobby toStage5()
 		{
 			room_lobby room = toStage3();
-			buy(room, typeof(instance_block_jump), 1);
-			buy(room, typeof(instance_block_explosion), 1);
-			buy(room, typeof(instance_block_anchor), 1);
-			buy(room, typeof(instance_block), 1);
+			Play.Buy(room, typeof(instance_block_jump), 1);
+			Play.Buy(room, typeof(instance_block_explosion), 1);
+			Play.Buy(room, typeof(instance_block_anchor), 1);
+			Play.Buy(room, typeof(instance_block), 1);
 			Play.NextStage(room, "button_ready");
-			pick(room, typeof(instance_block_jump));
+			Play.Pick(room, typeof(instance_block_jump));
 			Assert.True(place(room, -14, 0));
-			pick(room, typeof(instance_block_explosion));
+			Play.Pick(room, typeof(instance_block_explosion));
 			Assert.True(place(room, -13, 1));
-			pick(room, typeof(instance_block_anchor));
+			Play.Pick(room, typeof(instance_block_anchor));
 			Assert.True(place(room, 0, 10));
-			pick(room, typeof(instance_block));
+			Play.Pick(room, typeof(instance_block));
 			Assert.True(place(room, 1, 10));
 			Play.NextStage(room, "button_ready");
 			Play.Frames(1);
