@@ -299,6 +299,7 @@ namespace GDF_BeatYourBuddy
                         BeginRoomTransition(room_lobby.GameStages._5_PlayingMaps, "laden...");
                         transitioning = true;
                     }
+                    host.TimeLeft--;
                 }
 
                 Instance[] players_array = Game.CurrentRoom.GetInstancesByType(typeof(instance_player), true);

@@ -179,6 +179,16 @@ namespace GDF_BeatYourBuddy.Tests
 			Assert.Equal(599, hostInstance.BuildBlockTimeLeft);
 		}
 
+		[Fact]
+		public void BuildEndsWhenTheTimeRunsOut()
+		{
+			room_lobby room = toStage3();
+			Play.Buy(room, typeof(instance_block), 1);
+			Play.NextStage(room, "button_ready");
+			host(room).TimeLeft = 1;
+			Play.UntilStage(room, room_lobby.GameStages._5_PlayingMaps);
+		}
+
 		static room_lobby toStage5()
 		{
 			room_lobby room = toStage3();
