@@ -182,9 +182,7 @@ namespace GDF_BeatYourBuddy.Tests
 		[Fact]
 		public void BuildEndsWhenTheTimeRunsOut()
 		{
-			room_lobby room = toStage3();
-			Play.Buy(room, typeof(instance_block), 1);
-			Play.NextStage(room, "button_ready");
+			room_lobby room = toStage4();
 			host(room).TimeLeft = 1;
 			Play.UntilStage(room, room_lobby.GameStages._5_PlayingMaps);
 		}
