@@ -542,13 +542,13 @@ namespace GDF_BeatYourBuddy
                 foreach (instance_player player in GDF.Game.CurrentRoom.GetInstancesByType(typeof(instance_player), true)) {
                     // A turn is treated as spent when this player's block count differs from the
                     // last frame's snapshot, when the build timer has run out, or when the player
-                    // has no blocks left; the snapshot is refreshed only after this loop, so the
-                    // order of the three loops matters.
-                    if (!(PlayerBlocksLeft[player.OwnerNetworkId] == player.BlocksLeft && BuildBlockTimeLeft > 0) || PlayerBlocksLeft[player.OwnerNetworkId] == 0) { //If a block was just built (ie, the blocksLeft has changed for the player)
-                        // The turn only advances when more than one player with blocks remains,
-                        // since with a single builder it would cycle back to the same player
-                        // anyway.
-                        if(builderCount > 1) {
+                    // on turn has no blocks left while another builder on its map still has some;
+                    // the snapshot is refreshed only after this loop, so the order of the three
+                    // loops matters.
+                    if (!(PlayerBlocksLeft[player.OwnerNetworkId] == player.BlocksLeft && BuildBlockTimeLeft > 0) || (PlayerBlocksLeft[player.OwnerNetworkId] == 0 && GetPlayerOnTurnObject(player.Map) == player && MapBuilders[player.Map].Values.Any(p => p.BlocksLeft > 0))) { //If a block was just built (ie, the blocksLeft has changed for the player)
+                        // The turn advances while any player still has blocks, so a player without
+                        // blocks on turn passes it on even when only one builder is left.
+                        if(builderCount > 0) {
                             IncrementPlayerTurn(player.Map);
                         }
                         // Resetting to buildBlockTime (600) rather than the field's initial 1000

@@ -177,6 +177,16 @@ namespace GDF_BeatYourBuddy.Tests
 			Play.Frames(1);
 			Assert.Same(other, hostInstance.GetPlayerOnTurnObject(1));
 			Assert.Equal(599, hostInstance.BuildBlockTimeLeft);
+
+			// a third builder without blocks neither spins the turns nor stops the turn time,
+			// and on turn passes it on to the one builder left with blocks
+			room.Add(new instance_player(98) { OwnerNetworkId = 2 }, new Vector3(0, 20, 0));
+			Play.Frames(5);
+			Assert.Same(other, hostInstance.GetPlayerOnTurnObject(1));
+			Assert.Equal(594, hostInstance.BuildBlockTimeLeft);
+			room.OwnPlayer.BlocksLeft = 0;
+			Play.Frames(3);
+			Assert.Same(other, hostInstance.GetPlayerOnTurnObject(1));
 		}
 
 		[Fact]
