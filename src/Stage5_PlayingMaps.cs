@@ -37,6 +37,14 @@ namespace GDF_BeatYourBuddy
             // Counts down one per server step and is shown as Math.Floor(TimeLeft / 60), so 7200
             // shows as 120.
             host.TimeLeft = 7200;
+            if (MasterRoom.IsServer)
+            {
+                // Play starts on the first map and team that have players, as nobody may have
+                // picked map 1 or team 1.
+                host.MapPlaying = (byte)host.MapBuilders.Keys.First();
+                host.TeamPlaying = (byte)host.TeamPlayers.Keys.First();
+                host.SendUpdate(Enums.NetworkMessageTime.now);
+            }
 
             MasterRoom.OwnPlayer.Ready = false;
 

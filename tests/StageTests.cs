@@ -258,6 +258,20 @@ namespace GDF_BeatYourBuddy.Tests
 		}
 
 		[Fact]
+		public void RaceStartsOnTheFirstTeamAndMapWithPlayers()
+		{
+			room_lobby room = Play.Host();
+			Play.NextStage(room, "button_nextStage");
+			Play.Frames(2, "click button_changeTeam0", "click button_changeMap0");
+			Play.NextStage(room, "button_nextStage");
+			Play.NextStage(room, "button_ready");
+			Play.NextStage(room, "button_ready");
+			Play.Frames(1);
+			Assert.Equal("Team 2: Henk (119)", room.GetText2d("info2").GetText());
+			Assert.Equal("Map 2: Henk", room.GetText2d("info3").GetText());
+		}
+
+		[Fact]
 		public void PlacedBlocksActOnTheBall()
 		{
 			room_lobby room = toStage5();
