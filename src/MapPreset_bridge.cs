@@ -20,10 +20,10 @@ namespace GDF_BeatYourBuddy
             var f4 = (instance_gameObject)Room.InstanceCreate(20, 0, 0, typeof(instance_wall));
             f4.SetSize(new Vector3(11, 1, 1));
 
-            instance_spawn spawn = (instance_spawn)Room.InstanceCreate(-22, 5, 0, typeof(instance_spawn));
+            Room.InstanceCreate(-22, 5, 0, typeof(instance_spawn));
 
             // Keep the spawn and finish positions in step with the walls above.
-            instance_finish finish = (instance_finish)Room.InstanceCreate(-19, 5, 0, typeof(instance_finish));
+            Room.InstanceCreate(-19, 5, 0, typeof(instance_finish));
         }
 
 

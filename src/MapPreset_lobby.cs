@@ -22,9 +22,9 @@ namespace GDF_BeatYourBuddy
             f4.SetSize(new Vector3(11, 1, 1));
 
             // Spawn and finish sit at opposite ends, above the two walls.
-            instance_spawn spawn = (instance_spawn)Room.InstanceCreate(-22, 5, 0, typeof(instance_spawn));
+            Room.InstanceCreate(-22, 5, 0, typeof(instance_spawn));
 
-            instance_finish finish = (instance_finish)Room.InstanceCreate(22, 5, 0, typeof(instance_finish));
+            Room.InstanceCreate(22, 5, 0, typeof(instance_finish));
 
 
 

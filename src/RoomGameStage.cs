@@ -26,7 +26,7 @@ namespace GDF_BeatYourBuddy
                 Rectangle2d transitionScreenBG = MasterRoom.Rectangle2dCreate("roomtransition", 0, 0, 32, MasterRoom.UIHeight, Depth.FullscreenOverlay);
                 transitionScreenBG.BorderSize = 0;
                 transitionScreenBG.FillColor = Color.FromByteFormat(0, 0, 0, 50);
-                Text2d transisionScreenText = MasterRoom.Text2dCreate("transitiontext", "laden...", 16, 8, 20, true, Depth.FullscreenOverlay + 3);
+                MasterRoom.Text2dCreate("transitiontext", "laden...", 16, 8, 20, true, Depth.FullscreenOverlay + 3);
             }
         }
 

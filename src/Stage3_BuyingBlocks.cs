@@ -58,7 +58,7 @@ namespace GDF_BeatYourBuddy {
 					// Only the server creates the display blocks, 1.5 units apart; clients still
 					// fill blockList and BoughtBlocks so their indexes match.
 					if (MasterRoom.IsServer) {
-						instance_block block = (instance_block)MasterRoom.InstanceCreate(blockNmbr * 1.5f, 7.5f, 0, t);
+						MasterRoom.InstanceCreate(blockNmbr * 1.5f, 7.5f, 0, t);
 					}
 					MasterRoom.OwnPlayer.BoughtBlocks.Add(t, 0);
 					blockList.Add(blockNmbr, t);
@@ -74,7 +74,7 @@ namespace GDF_BeatYourBuddy {
 
 			Text2d costText = MasterRoom.Text2dCreate("text_cost", "9", 16, 6, 30, true, Depth.text);
 				costText.SetColor(Color.Red);
-			Text2d amountText = MasterRoom.Text2dCreate("text_amount", "12", 16, 10, 30, true, Depth.text);
+			MasterRoom.Text2dCreate("text_amount", "12", 16, 10, 30, true, Depth.text);
 
 			Button2d readyButton = MasterRoom.Button2dCreate("button_ready", "button.png", 14, 16, 4, 1.1f, Depth.gui_panel_1);
 				readyButton.GetText2d().SetText("klaar");

@@ -333,7 +333,6 @@ namespace GDF_BeatYourBuddy
                         Position = Position_previous;
                     }
 
-                    float dX = Math.Abs(collision.X - X);
                     // A small nudge away from a block the player is touching sideways, so it
                     // doesn't stick to walls.
                     if (CollisionsAtPosition(new Vector3(0.01F, 0.001F, 0), collision, true))

@@ -66,7 +66,7 @@ public class room_main : RoomTCP
             Button2d host = Button2dCreate( "host" , "button.png" , 21 , 15f , 7f , 2f , Enums.Depth.HPDRTX );
             host.SetColor( Color.FromHex( "3075FF" ) );
 
-            Text2d hostText = Text2dCreate( "hostText" , "host" , 24.5f , 15.55f , 20f , true );
+            Text2dCreate( "hostText" , "host" , 24.5f , 15.55f , 20f , true );
         }
 
         protected override void Step()
