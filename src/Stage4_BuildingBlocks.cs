@@ -212,7 +212,7 @@ namespace GDF_BeatYourBuddy
                         {
                             // Snaps the preview to whole units on the background plane, with Z
                             // fixed at 0.
-                            blockToPlace.Position = new Vector3((float)Math.Round((double)pos.X), (float)Math.Round((double)pos.Y), 0f);
+                            blockToPlace.Position = new Vector3((float)Math.Round(pos.X), (float)Math.Round(pos.Y), 0f);
                             blockToPlace.SendUpdate(NetworkMessageTime.delayed);
                         }
 

@@ -172,7 +172,7 @@ namespace GDF_BeatYourBuddy
         {
             // Rotation is rounded and compared only with 0, 90, 180 and 270; any other angle
             // leaves the speed unchanged but the player is still pushed out of the block.
-            double sideAngledBase90 = Math.Round((double)Rotation);
+            double sideAngledBase90 = Math.Round(Rotation);
 
             //above the block
             if (player.Y > Y + Collider.Size.Y / 2) {

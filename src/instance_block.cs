@@ -180,8 +180,8 @@ namespace GDF_BeatYourBuddy
         void step()
         {
             // Horizontal speed moves 0.1 toward zero per frame once it rounds to at least ±0.1.
-            if (Math.Round(Speed.X * 10) * 0.1 > 0) Speed.X -= (float)0.1;
-            if (Math.Round(Speed.X * 10) * 0.1 < 0) Speed.X += (float)0.1;
+            if (Math.Round(Speed.X * 10) * 0.1 > 0) Speed.X -= 0.1F;
+            if (Math.Round(Speed.X * 10) * 0.1 < 0) Speed.X += 0.1F;
 
 
             // Display flipped on: build the model and a collider slightly under 1, so neighbouring
