@@ -15,10 +15,10 @@ namespace GDF_BeatYourBuddy
             instance_background background = (instance_background)Room.InstanceCreate(0, 8, 1, typeof(instance_background));
             background.SetSize(new Vector3(57, 32, 1));
 
-            var f3 = (instance_gameObject)Room.InstanceCreate(-20, 0, 0, typeof(instance_wall));
-            f3.SetSize(new Vector3(11, 1, 1));
-            var f4 = (instance_gameObject)Room.InstanceCreate(20, 0, 0, typeof(instance_wall));
-            f4.SetSize(new Vector3(11, 1, 1));
+            var leftWall = (instance_gameObject)Room.InstanceCreate(-20, 0, 0, typeof(instance_wall));
+            leftWall.SetSize(new Vector3(11, 1, 1));
+            var rightWall = (instance_gameObject)Room.InstanceCreate(20, 0, 0, typeof(instance_wall));
+            rightWall.SetSize(new Vector3(11, 1, 1));
 
             Room.InstanceCreate(-22, 5, 0, typeof(instance_spawn));
 

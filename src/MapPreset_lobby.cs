@@ -16,10 +16,10 @@ namespace GDF_BeatYourBuddy
             instance_background background = (instance_background)Room.InstanceCreate(0, 8, 1, typeof(instance_background));
             background.SetSize(new Vector3(57, 32, 1));
 
-            var f3 = (instance_gameObject)Room.InstanceCreate(-20, 0, 0, typeof(instance_wall));
-            f3.SetSize(new Vector3(11, 1, 1));
-            var f4 = (instance_gameObject)Room.InstanceCreate(20, 0, 0, typeof(instance_wall));
-            f4.SetSize(new Vector3(11, 1, 1));
+            var leftWall = (instance_gameObject)Room.InstanceCreate(-20, 0, 0, typeof(instance_wall));
+            leftWall.SetSize(new Vector3(11, 1, 1));
+            var rightWall = (instance_gameObject)Room.InstanceCreate(20, 0, 0, typeof(instance_wall));
+            rightWall.SetSize(new Vector3(11, 1, 1));
 
             // Spawn and finish sit at opposite ends, above the two walls.
             Room.InstanceCreate(-22, 5, 0, typeof(instance_spawn));
@@ -35,9 +35,9 @@ namespace GDF_BeatYourBuddy
             Room.InstanceCreate(-4, 0, 0, typeof(instance_block_jump_double));
             Room.InstanceCreate(-1, 2, 0, typeof(instance_block_jump_double));
 
-            instance_block jumpi = (instance_block)Room.InstanceCreate(0, 5, 0, typeof(instance_block_jump_tripple));
+            instance_block jumpPad = (instance_block)Room.InstanceCreate(0, 5, 0, typeof(instance_block_jump_tripple));
             // Points this pad sideways, at 270 degrees.
-            jumpi.Rotation = 270;
+            jumpPad.Rotation = 270;
 
             Room.InstanceCreate(-15, 8, 0, typeof(instance_block_magnet));
 

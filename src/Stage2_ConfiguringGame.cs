@@ -33,18 +33,18 @@ namespace GDF_BeatYourBuddy {
 
 			//spelers UI + add to playerList
 			int i = 0;
-			foreach (instance_player ip in MasterRoom.GetInstancesByType(typeof(instance_player), true)) {
+			foreach (instance_player player in MasterRoom.GetInstancesByType(typeof(instance_player), true)) {
 				// Players are made inactive while settings are edited.
-				ip.SetActive(false);
-				Rectangle2d rect = MasterRoom.Rectangle2dCreate("rect" + ip.OwnerNetworkId, 6, 5 + i*1.6f, 20, 1.4f, Depth.gui_1);
+				player.SetActive(false);
+				Rectangle2d rect = MasterRoom.Rectangle2dCreate("rect" + player.OwnerNetworkId, 6, 5 + i*1.6f, 20, 1.4f, Depth.gui_1);
 					rect.BorderSize = 0.02f;
 					rect.FillColor = Color.FromHex("4C88FF");
-				Button2d teamButton = MasterRoom.Button2dCreate("button_changeTeam" + ip.OwnerNetworkId, "button.png", 6.5f, 5.3f + i*1.6f, 2.5f, 0.8f, Depth.gui_panel_1);
+				Button2d teamButton = MasterRoom.Button2dCreate("button_changeTeam" + player.OwnerNetworkId, "button.png", 6.5f, 5.3f + i*1.6f, 2.5f, 0.8f, Depth.gui_panel_1);
 					teamButton.SetColor(Color.FromHex("3075FF"));
 					teamButton.GetText2d().SetText("team 1");
 					teamButton.GetText2d().SetFont(12);
 					teamButton.TextOffset = new Vector2(0,0.1f);
-				Button2d mapButton = MasterRoom.Button2dCreate("button_changeMap" + ip.OwnerNetworkId, "button.png", 9.5f, 5.3f + i*1.6f, 2.5f, 0.8f, Depth.gui_panel_1);
+				Button2d mapButton = MasterRoom.Button2dCreate("button_changeMap" + player.OwnerNetworkId, "button.png", 9.5f, 5.3f + i*1.6f, 2.5f, 0.8f, Depth.gui_panel_1);
 					mapButton.SetColor(Color.FromHex("3075FF"));
 					mapButton.GetText2d().SetText("map 1");
 					mapButton.GetText2d().SetFont(12);
@@ -55,12 +55,12 @@ namespace GDF_BeatYourBuddy {
 					teamButton.Active = false;
 					mapButton.Active = false;
 				}
-				Rectangle2d colorRect = MasterRoom.Rectangle2dCreate("spelerkleur" + ip.OwnerNetworkId, 12.5f, 5.4f + i*1.6f, 0.6f, 0.6f, Depth.gui_panel_1);
-					colorRect.SetColor(Color.FromHex(ip.PlayerColor));
+				Rectangle2d colorRect = MasterRoom.Rectangle2dCreate("spelerkleur" + player.OwnerNetworkId, 12.5f, 5.4f + i*1.6f, 0.6f, 0.6f, Depth.gui_panel_1);
+					colorRect.SetColor(Color.FromHex(player.PlayerColor));
 					colorRect.BorderSize = 0.04f;
-				MasterRoom.Text2dCreate("speler" + ip.OwnerNetworkId, ip.Name, 13.6f, 5.25f + i*1.6f, 20, false, Depth.text);
+				MasterRoom.Text2dCreate("speler" + player.OwnerNetworkId, player.Name, 13.6f, 5.25f + i*1.6f, 20, false, Depth.text);
 
-				playerList.Add(ip.OwnerNetworkId, ip);
+				playerList.Add(player.OwnerNetworkId, player);
 				i ++;
 			}
 

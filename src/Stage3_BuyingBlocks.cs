@@ -93,8 +93,8 @@ namespace GDF_BeatYourBuddy {
 				Game.RoomDelete(MasterRoom);
 			} else {
 			instance_host hostInstance = (instance_host)MasterRoom.GetInstanceByType(typeof(instance_host), false);
-			foreach (instance_block friction in MasterRoom.GetInstancesByType(typeof(instance_block), true)) {
-				friction.Display = true;
+			foreach (instance_block block in MasterRoom.GetInstancesByType(typeof(instance_block), true)) {
+				block.Display = true;
 			}
 
 			//timer text

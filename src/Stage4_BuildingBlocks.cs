@@ -68,9 +68,9 @@ namespace GDF_BeatYourBuddy
             MasterRoom.Text2dCreate("info3", "10 blokken over", 16f, 2.4f, 14f, true, Enums.Depth.gui);
             MasterRoom.GetText2d("info3").SetColor(Color.White);
 
-            Button2d b = MasterRoom.Button2dCreate("button_ready", "button.png", 27f, 1f, 4f, 1.1f, Enums.Depth.interactEye);
-            b.GetText2d().SetText("klaar");
-            b.SetColor(Color.FromHex("3075FF"));
+            Button2d readyButton = MasterRoom.Button2dCreate("button_ready", "button.png", 27f, 1f, 4f, 1.1f, Enums.Depth.interactEye);
+            readyButton.GetText2d().SetText("klaar");
+            readyButton.SetColor(Color.FromHex("3075FF"));
 
             for (int c = 0; c < 8; c++)
                 MasterRoom.Text2dCreate("speler" + c, "-", 0.5f, 0.5f + 0.7f * c, 14f, false, Enums.Depth.gui);
@@ -348,8 +348,8 @@ namespace GDF_BeatYourBuddy
             }
             MasterRoom.Element2dDestroy("button_ready");
 
-            for (int n2 = 0; n2 < 8; n2++)
-                MasterRoom.Element2dDestroy("speler" + n2);
+            for (int n = 0; n < 8; n++)
+                MasterRoom.Element2dDestroy("speler" + n);
         }
     }
 }

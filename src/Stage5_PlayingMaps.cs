@@ -56,9 +56,9 @@ namespace GDF_BeatYourBuddy
             MasterRoom.Text2dCreate("info3", "ga er helemaal voor, let's go!", 16f, 2.4f, 14f, true, Enums.Depth.gui);
             MasterRoom.GetText2d("info3").SetColor(Color.White);
 
-            Button2d b = MasterRoom.Button2dCreate("button_ready", "button.png", 27f, 1f, 4f, 1.1f, Enums.Depth.interactEye);
-            b.GetText2d().SetText("opgeven");
-            b.SetColor(Color.FromHex("3075FF"));
+            Button2d readyButton = MasterRoom.Button2dCreate("button_ready", "button.png", 27f, 1f, 4f, 1.1f, Enums.Depth.interactEye);
+            readyButton.GetText2d().SetText("opgeven");
+            readyButton.SetColor(Color.FromHex("3075FF"));
 
             for (int c = 0; c < 8; c++)
                 MasterRoom.Text2dCreate("speler" + c, "-", 0.5f, 0.5f + 0.7f * c, 14f, false, Enums.Depth.gui);
@@ -96,30 +96,30 @@ namespace GDF_BeatYourBuddy
             SortedList<byte, instance_player> mapBuilders = host.MapBuilders[host.MapPlaying];
             SortedList<byte, instance_player> playerTeam = host.TeamPlayers[host.TeamPlaying];
 
-            string t = "Team " + host.TeamPlaying + ": ";
+            string teamText = "Team " + host.TeamPlaying + ": ";
             foreach (instance_player p in playerTeam.Values)
-                t += p.Name + " - ";
+                teamText += p.Name + " - ";
             // Cuts the trailing " - " after the last name. With an empty team, "Team 0: " becomes
             // "Team ".
-            t = t.Substring(0, t.Length - 3);
-            t += " (" + Math.Floor(host.TimeLeft / 60f) + ")";
-            MasterRoom.GetText2d("info2").SetText(t);
+            teamText = teamText.Substring(0, teamText.Length - 3);
+            teamText += " (" + Math.Floor(host.TimeLeft / 60f) + ")";
+            MasterRoom.GetText2d("info2").SetText(teamText);
 
-            string n = "Map " + host.MapPlaying + ": ";
+            string mapText = "Map " + host.MapPlaying + ": ";
             foreach (instance_player p in mapBuilders.Values)
-                n += p.Name + " - ";
-            n = n.Substring(0, n.Length - 3);
-            MasterRoom.GetText2d("info3").SetText(n);
+                mapText += p.Name + " - ";
+            mapText = mapText.Substring(0, mapText.Length - 3);
+            MasterRoom.GetText2d("info3").SetText(mapText);
 
             MasterRoom.GetText2d("info1").SetText("Ronde " + host.CurrentRound);
 
             Instance[] players_array = Game.CurrentRoom.GetInstancesByType(typeof(instance_player), true);
             // Only the first 8 players get a label, matching the 8 "speler" texts made in Start.
-            for (int n2 = 0; n2 < 8; n2++)
+            for (int n = 0; n < 8; n++)
             {
-                if (players_array.Length > n2)
+                if (players_array.Length > n)
                 {
-                    instance_player currentPlayer = (instance_player)players_array[n2];
+                    instance_player currentPlayer = (instance_player)players_array[n];
                     string s = currentPlayer.Name;
                     if (playerTeam.ContainsKey(currentPlayer.OwnerNetworkId))
                     {
@@ -131,12 +131,12 @@ namespace GDF_BeatYourBuddy
                         // everyone else on the team is kept active.
                         currentPlayer.SetActive(!currentPlayer.Ready);
                     }
-                    Text2d textPlayer = MasterRoom.GetText2d("speler" + n2);
+                    Text2d textPlayer = MasterRoom.GetText2d("speler" + n);
                     textPlayer.SetText(s);
                     textPlayer.SetColor(Color.FromHex(currentPlayer.PlayerColor));
                 }
                 else
-                    MasterRoom.GetText2d("speler" + n2).SetText("");
+                    MasterRoom.GetText2d("speler" + n).SetText("");
             }
 
             //if self is on team
@@ -193,13 +193,13 @@ namespace GDF_BeatYourBuddy
                 // Only the server runs the countdown and decides when a round ends, so clients
                 // just show the synced values.
                 host.TimeLeft--;
-                // Despite its name, this counts team members who are not yet Ready. Zero means
-                // everyone finished or gave up.
-                int ready = 0;
+                // Counts team members who are not yet Ready. Zero means everyone finished or gave
+                // up.
+                int notReady = 0;
                 foreach (instance_player p in playerTeam.Values)
                     if (!p.Ready)
-                        ready++;
-                if (ready == 0 || host.TimeLeft <= 0)
+                        notReady++;
+                if (notReady == 0 || host.TimeLeft <= 0)
                 {
                     host.CurrentRound++;
                     // Rounds run from 1 to RoundsPerTeamPerMap, then wrap back to 1.
@@ -228,8 +228,8 @@ namespace GDF_BeatYourBuddy
 
             MasterRoom.Element2dDestroy("button_ready");
 
-            for (int n2 = 0; n2 < 8; n2++)
-                MasterRoom.Element2dDestroy("speler" + n2);
+            for (int n = 0; n < 8; n++)
+                MasterRoom.Element2dDestroy("speler" + n);
         }
 
         /// <summary>

@@ -182,22 +182,22 @@ namespace GDF_BeatYourBuddy
                     float otherSpeed = player.Speed.LengthFast;
                     // Y is passed as the Z of an X/Z point because the 2D helpers work in the X/Z
                     // plane; the result's Z is mapped back to Y below.
-                    float directon = Methods._2D_DirectionBetweenPoints(new Vector3(player.Position.X, 0, player.Position.Y), new Vector3(Position.X, 0, Position.Y));
+                    float direction = Methods._2D_DirectionBetweenPoints(new Vector3(player.Position.X, 0, player.Position.Y), new Vector3(Position.X, 0, Position.Y));
 
 
                     // Each side gets the other's speed times 1.1 plus its own speed times 1.0,
                     // both along the line between centres. Example: speeds 0.2 and 0.1 give this
                     // player 0.11 + 0.2 = 0.31 away from the other.
-                    Vector3 newSpeedV = Methods._2D_PositionAdd(Vector3.Zero, directon, otherSpeed * 1.1F);
+                    Vector3 newSpeedV = Methods._2D_PositionAdd(Vector3.Zero, direction, otherSpeed * 1.1F);
                     Vector3 newSpeed = new Vector3(newSpeedV.X, newSpeedV.Z, 0);
 
-                    Vector3 otherNewSpeedV = Methods._2D_PositionAdd(Vector3.Zero, directon + 180, otherSpeed * 1.0F);
+                    Vector3 otherNewSpeedV = Methods._2D_PositionAdd(Vector3.Zero, direction + 180, otherSpeed * 1.0F);
                     Vector3 otherNewSpeed = new Vector3(otherNewSpeedV.X, otherNewSpeedV.Z, 0);
 
-                    Vector3 oldSpeedV = Methods._2D_PositionAdd(Vector3.Zero, directon, thisSpeed * 1.0F);
+                    Vector3 oldSpeedV = Methods._2D_PositionAdd(Vector3.Zero, direction, thisSpeed * 1.0F);
                     Vector3 oldSpeed = new Vector3(oldSpeedV.X, oldSpeedV.Z, 0);
 
-                    Vector3 otherOldSpeedV = Methods._2D_PositionAdd(Vector3.Zero, directon + 180, thisSpeed * 1.1F);
+                    Vector3 otherOldSpeedV = Methods._2D_PositionAdd(Vector3.Zero, direction + 180, thisSpeed * 1.1F);
                     Vector3 otherOldSpeed = new Vector3(otherOldSpeedV.X, otherOldSpeedV.Z, 0);
 
                     Speed += (newSpeed + oldSpeed);
@@ -277,7 +277,7 @@ namespace GDF_BeatYourBuddy
         /// </summary>
         private bool collideWithBlocks()
         {
-            bool flag = false;
+            bool onGround = false;
             List<Instance> detectedCollisions = new List<Instance>();
 
             detectedCollisions.AddRange(DetectCollisions(typeof(instance_block), false));
@@ -296,7 +296,7 @@ namespace GDF_BeatYourBuddy
                 // on ground.
                 if (collisionAction.CollisionAction(this) == true)
                 {
-                    flag = false;
+                    onGround = false;
                     break;
                 }
                 if (collisionAction.IsSolid() == true)
@@ -313,7 +313,7 @@ namespace GDF_BeatYourBuddy
                         {
                             Y += 0.01F;
                         }
-                        flag = true;
+                        onGround = true;
                     }
                     //if moving down
                     else if (dY < -(Collider.Size.Y / 3))
@@ -345,7 +345,7 @@ namespace GDF_BeatYourBuddy
                     }
                 }
             }
-            return flag;
+            return onGround;
         }
 
 

@@ -90,10 +90,10 @@ public class room_main : RoomTCP
 
                 // Copy into a local list so adding the localhost entry never changes the base
                 // class's own list.
-                List<LobbyServer> LobbyServers = new List<LobbyServer>( base.LobbyServers );
-                LobbyServers.Add(dummyserver);
+                List<LobbyServer> lobbyServers = new List<LobbyServer>( base.LobbyServers );
+                lobbyServers.Add(dummyserver);
 
-                foreach ( LobbyServer lobby in LobbyServers )
+                foreach ( LobbyServer lobby in lobbyServers )
                 {
                     // Rows are 1.3 units apart starting at 6.5, so the fifth entry (index 4) sits
                     // at 12.7, inside the rectangle that spans 6 to 13.
